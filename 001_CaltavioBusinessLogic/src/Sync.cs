@@ -2502,6 +2502,23 @@ namespace Caltavio.BusinessLogic
 		    return szReturnValue;
         }
 
+        /// <summary>
+        /// The release with that name from the connection's release factory, or null.
+        /// </summary>
+        public Release getRelease(string name, WorkerFormatter WorkerInfo, Logger myLog)
+        {
+            TDAPIOLELib.ReleaseFactory releaseFactory = (TDAPIOLELib.ReleaseFactory)WorkerInfo.td.ReleaseFactory;
+            foreach (Release release in releaseFactory.NewList(""))
+            {
+                if (release.Name == name)
+                {
+                    return release;
+                }
+            }
+            myLog.debug("No release named " + name);
+            return null;
+        }
+
         public bool noChangeOnBothDefectAndCR(string lastSyncTime,Hashtable crList, TDAPIOLELib.Bug mybug,string csproblem, Logger myLog)
         {
 			bool skiptSyncFor2ndTime = false;
@@ -2891,7 +2908,7 @@ namespace Caltavio.BusinessLogic
 					}
 					using (StreamWriter sw = new StreamWriter(fullpath, false))
 					{
-						sw.WriteLine(lastSyncStartTime + "\r\n" + thisSyncTime);
+						sw.Write(lastSyncStartTime + "\r\n" + thisSyncTime + "\r\n");
 						sw.Close();
 					}
 					myLog.info("Update the last sync finish time : " + thisSyncTime);
@@ -2932,7 +2949,7 @@ namespace Caltavio.BusinessLogic
 				}
 				using (StreamWriter sw = new StreamWriter(fullpath, false))
 				{
-					sw.WriteLine(thisSyncTime + "\r\n" + lastSyncFinishTime);
+					sw.Write(thisSyncTime + "\r\n" + lastSyncFinishTime + "\r\n");
 					sw.Close();
 				}
 				myLog.info("Update the last sync start time : " + thisSyncTime);
