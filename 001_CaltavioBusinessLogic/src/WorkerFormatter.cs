@@ -24,6 +24,7 @@ namespace Caltavio.BusinessLogic
 			StatusStarted,
 			StatusPaused,
 			StatusStopped,
+			StatusStopping,
 			StatusUnknown
 		}
 

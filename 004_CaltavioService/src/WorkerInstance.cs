@@ -68,7 +68,7 @@ namespace Caltavio.Service
 
             // set the current status
             workerDefinition.ProcessStatus =
-            WorkerFormatter.SFProcessStatus.STOPPED;
+            WorkerFormatter.SFProcessStatus.StatusStopped;
             workerRunning = false;
             workerPaused = false;
 
@@ -187,7 +187,7 @@ namespace Caltavio.Service
                 // The running flag is set before any thread is created, so a concurrent
                 // StopService or StopOnError can end the create and start loops early.
                 workerDefinition.ProcessStatus =
-                    WorkerFormatter.SFProcessStatus.STARTED;
+                    WorkerFormatter.SFProcessStatus.StatusStarted;
 
                 try
                 {
@@ -275,7 +275,7 @@ namespace Caltavio.Service
                 // The flag is cleared before the threads are disposed, so a StartService loop
                 // still in progress stops creating or starting threads.
                 workerDefinition.ProcessStatus =
-                    WorkerFormatter.SFProcessStatus.STOPPING;
+                    WorkerFormatter.SFProcessStatus.StatusStopping;
 
                 try
                 {
@@ -388,7 +388,7 @@ namespace Caltavio.Service
 
                 // set the current status
                 workerDefinition.ProcessStatus =
-                    WorkerFormatter.SFProcessStatus.PAUSED;
+                    WorkerFormatter.SFProcessStatus.StatusPaused;
 
                 workerPaused = true;
             }
@@ -409,7 +409,7 @@ namespace Caltavio.Service
 
                 // set the current status
                 workerDefinition.ProcessStatus =
-                    WorkerFormatter.SFProcessStatus.STARTED;
+                    WorkerFormatter.SFProcessStatus.StatusStarted;
 
                 workerPaused = false;
 
