@@ -10,6 +10,10 @@ namespace CSLIBLib
 {
 	internal class CsStore
 	{
+		/// <summary>
+		/// One reader or writer of a database file at a time in this process.
+		/// </summary>
+		private static readonly object fileLock = new object();
 		internal XmlDocument doc = new XmlDocument();
 		private csUser user;
 
@@ -20,7 +24,10 @@ namespace CSLIBLib
 				throw new COMException("Not logged in");
 			}
 			this.user = user;
-			doc.Load(user.dataFile);
+			lock (fileLock)
+			{
+				doc.Load(user.dataFile);
+			}
 		}
 
 		/// <summary>
@@ -71,7 +78,10 @@ namespace CSLIBLib
 
 		internal void Save()
 		{
-			doc.Save(user.dataFile);
+			lock (fileLock)
+			{
+				doc.Save(user.dataFile);
+			}
 		}
 
 		internal static string Now()

@@ -32,7 +32,12 @@ namespace Caltavio.Profile
 			string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + level + " " + msg + Environment.NewLine;
 			lock (fileLock)
 			{
-				File.AppendAllText(logFile, line);
+				// Shared for reading and writing: under Mono a reader of the log in the same
+				// process would otherwise make the append fail.
+				using (StreamWriter writer = new StreamWriter(new FileStream(logFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+				{
+					writer.Write(line);
+				}
 			}
 		}
 	}
