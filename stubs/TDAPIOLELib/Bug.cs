@@ -62,12 +62,70 @@ namespace TDAPIOLELib
 		}
 
 		/// <summary>
+		/// The defect's fields, with the labels of the user fields.
+		/// </summary>
+		public List Fields
+		{
+			get
+			{
+				ArrayList fields = new ArrayList();
+				foreach (Hashtable row in connection.Execute("SELECT name, SF_USER_LABEL FROM pragma_table_info('BUG') " +
+					"LEFT JOIN SYSTEM_FIELD ON SF_COLUMN_NAME = name ORDER BY cid"))
+				{
+					fields.Add(new TDField((string)row["name"], (string)row["SF_USER_LABEL"]));
+				}
+				return new List(fields);
+			}
+		}
+
+		/// <summary>
+		/// Adds the next free user field BG_USER_nn with that label.
+		/// </summary>
+		public TDField AddUserField(string label)
+		{
+			int number = 1;
+			while (connection.Scalar("SELECT name FROM pragma_table_info('BUG') WHERE name = @p0", "BG_USER_" + number.ToString("00")) != null)
+			{
+				number++;
+			}
+			string name = "BG_USER_" + number.ToString("00");
+			connection.Execute("ALTER TABLE BUG ADD COLUMN " + name + " TEXT");
+			connection.Execute("INSERT INTO SYSTEM_FIELD (SF_COLUMN_NAME, SF_USER_LABEL) VALUES (@p0, @p1)", name, label);
+			return new TDField(name, label);
+		}
+
+		/// <summary>
+		/// The values a field's list allows, such as the defect states of BG_STATUS.
+		/// </summary>
+		public List get_FieldListValues(string fieldName)
+		{
+			ArrayList values = new ArrayList();
+			foreach (Hashtable row in connection.Execute("SELECT LS_VALUE FROM LISTS WHERE LS_LIST_NAME = @p0 ORDER BY rowid", fieldName))
+			{
+				values.Add(row["LS_VALUE"]);
+			}
+			return new List(values);
+		}
+
+		/// <summary>
 		/// A new defect; it is stored, and has its ID, at its first Post.
 		/// </summary>
 		public Bug AddItem(object data)
 		{
 			return new Bug(connection, 0);
 		}
+	}
+
+	public class TDField
+	{
+		internal TDField(string name, string label)
+		{
+			Name = name;
+			Label = label;
+		}
+
+		public string Name { get; private set; }
+		public string Label { get; private set; }
 	}
 
 	public class Bug : IBug

@@ -67,6 +67,7 @@ namespace TDAPIOLELib
 					"AT_NAME TEXT, AT_DATA BLOB)");
 				Execute("CREATE TABLE LOCKS (LK_OBJECT_TYPE TEXT, LK_OBJECT_KEY TEXT, LK_USER TEXT)");
 				Execute("CREATE TABLE LISTS (LS_LIST_NAME TEXT, LS_VALUE TEXT)");
+				Execute("CREATE TABLE SYSTEM_FIELD (SF_COLUMN_NAME TEXT, SF_USER_LABEL TEXT)");
 				foreach (string status in new string[] { "New", "Open", "Fixed", "Closed", "Rejected", "Reopen" })
 				{
 					Execute("INSERT INTO LISTS (LS_LIST_NAME, LS_VALUE) VALUES ('BG_STATUS', @p0)", status);
