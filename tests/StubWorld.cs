@@ -69,7 +69,7 @@ namespace Caltavio.Tests
 			Info.td.InitConnectionEx(Info.TDservername);
 			Info.td.Login(Info.TDuser, Info.TDpassword);
 			Info.td.Connect(Info.TDdomain, Info.TDprojectname);
-			Td("ALTER TABLE BUG ADD COLUMN BG_USER_01 TEXT");
+			Info.td.BugFactory.AddUserField("CR Number");
 			Info.csapi = new csApiLib();
 			Info.theUser = Info.csapi.Login(Info.CSServername, Info.CSuser, Info.CSpassword, "Admin", Info.CSdbname);
 		}
