@@ -9,13 +9,6 @@ namespace Caltavio.Tests
 {
 	public class DisabledAndQueryTests
 	{
-		private static string linkedCr(StubWorld world, Bug bug)
-		{
-			Assert.True(new Sync().CreateCR(bug, world.Info, world.Log));
-			bug.Refresh();
-			return (string)bug.get_Field("BG_USER_01");
-		}
-
 		private static Sync newCycle(StubWorld world)
 		{
 			Sync sync = new Sync();
@@ -36,7 +29,7 @@ namespace Caltavio.Tests
 			using (StubWorld world = new StubWorld())
 			{
 				Bug linked = world.NewBug("Linked", "New");
-				string cr = linkedCr(world, linked);
+				string cr = world.LinkedCr(linked);
 				Bug orphan = world.NewBug("Orphan", "New");
 
 				Sync sync = newCycle(world);
@@ -62,7 +55,7 @@ namespace Caltavio.Tests
 			using (StubWorld world = new StubWorld())
 			{
 				Bug bug = world.NewBug("Locked", "New");
-				string cr = linkedCr(world, bug);
+				string cr = world.LinkedCr(bug);
 				world.Td("INSERT INTO LOCKS (LK_OBJECT_TYPE, LK_OBJECT_KEY, LK_USER) VALUES ('BUG', '" + bug.ID + "', 'carol')");
 
 				Sync sync = newCycle(world);
@@ -84,7 +77,7 @@ namespace Caltavio.Tests
 			{
 				world.Info.csstatusmap["deferred"] = "Postponed";
 				Bug bug = world.NewBug("Later", "New");
-				string cr = linkedCr(world, bug);
+				string cr = world.LinkedCr(bug);
 				world.SetCr(cr, "crstatus", "deferred");
 				world.SetAuditTime("2000-01-01 00:00:00");
 
@@ -107,7 +100,7 @@ namespace Caltavio.Tests
 				world.Td("INSERT INTO RELEASES (REL_NAME) VALUES ('R1')");
 				world.Td("INSERT INTO RELEASES (REL_NAME) VALUES ('R2')");
 				Bug bug = world.NewBug("Target", "New");
-				string cr = linkedCr(world, bug);
+				string cr = world.LinkedCr(bug);
 				world.SetCr(cr, "priority", "R2");
 
 				Sync sync = newCycle(world);
@@ -131,7 +124,7 @@ namespace Caltavio.Tests
 				Sync sync = new Sync();
 				string before = sync.convertDateTimeToString(System.DateTime.Now.AddMinutes(-1), world.Log);
 				Bug bug = world.NewBug("Linked", "New");
-				string cr = linkedCr(world, bug);
+				string cr = world.LinkedCr(bug);
 				CSLIBLib.csObjectVector form = world.Info.csapi.get_SubmitCRData(world.Info.theUser, "problem_submit");
 				form.get_DataObjectbyName("request_type").Value = "Defect";
 				string unlinked = world.Info.csapi.get_SubmitCR(world.Info.theUser, form);

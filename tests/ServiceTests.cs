@@ -64,12 +64,6 @@ namespace Caltavio.Tests
 			waitFor(world, "thread terminated", ended + 1);
 		}
 
-		private static string crOf(Bug bug)
-		{
-			bug.Refresh();
-			return (string)bug.get_Field("BG_USER_01");
-		}
-
 		[Fact]
 		public void ACycleCreatesCRsForSyncedDefectsOnly()
 		{
@@ -81,11 +75,11 @@ namespace Caltavio.Tests
 
 				runCycle(world);
 
-				string cr = crOf(synced);
+				string cr = world.CrOf(synced);
 				Assert.Equal("Login fails", world.CrValue(cr, "problem_synopsis"));
 				Assert.Equal("tdserver.DEFAULT.Demo." + synced.ID, world.CrValue(cr, "td_problem"));
 				Assert.Equal(new object[] { "trace.log" }, world.CrAttachments(cr).ToArray());
-				Assert.Null(crOf(rejected));
+				Assert.Null(world.CrOf(rejected));
 				Assert.NotEqual("", new Sync().getLastSyncFinishTime(world.Root, world.Info, world.Log));
 			}
 		}
@@ -97,7 +91,7 @@ namespace Caltavio.Tests
 			{
 				Bug bug = world.NewBug("Login fails", "New");
 				runCycle(world);
-				string cr = crOf(bug);
+				string cr = world.CrOf(bug);
 
 				bug.set_Field("BG_DESCRIPTION", "Press F5 first");
 				bug.Post();
@@ -120,7 +114,7 @@ namespace Caltavio.Tests
 			{
 				Bug bug = world.NewBug("Login fails", "New");
 				runCycle(world);
-				string cr = crOf(bug);
+				string cr = world.CrOf(bug);
 				world.Td("UPDATE BUG SET BG_VTS = '2000-01-01 00:00:00'");
 				world.SetCr(cr, "severity", "Low");
 
@@ -196,13 +190,13 @@ namespace Caltavio.Tests
 				WorkerInstance worker = new WorkerInstance(new WorkerFormatter(world.LinkFile, world.Log));
 				worker.StartService();
 				waitFor(world, "Connection failed", failed + 2);
-				Assert.Null(crOf(bug));
+				Assert.Null(world.CrOf(bug));
 
 				File.WriteAllText(world.LinkFile + ".new", good);
 				File.Replace(world.LinkFile + ".new", world.LinkFile, null);
 				waitFor(world, "go to sleep", slept + 1);
 				stop(worker, world);
-				Assert.NotNull(crOf(bug));
+				Assert.NotNull(world.CrOf(bug));
 			}
 		}
 	}

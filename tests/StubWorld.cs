@@ -109,6 +109,24 @@ namespace Caltavio.Tests
 			att.Post();
 		}
 
+		/// <summary>
+		/// The number of the defect's CR, from its CR-number field.
+		/// </summary>
+		public string CrOf(Bug bug)
+		{
+			bug.Refresh();
+			return (string)bug.get_Field("BG_USER_01");
+		}
+
+		/// <summary>
+		/// Links the defect to a new CR as the sync run does, and returns its number.
+		/// </summary>
+		public string LinkedCr(Bug bug)
+		{
+			Assert.True(new Sync().CreateCR(bug, Info, Log));
+			return CrOf(bug);
+		}
+
 		public string CrValue(string cr, string attribute)
 		{
 			return Info.csapi.get_CRData(Info.theUser, cr, attribute).get_DataObjectbyName(attribute).Value;

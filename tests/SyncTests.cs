@@ -8,13 +8,6 @@ namespace Caltavio.Tests
 {
 	public class SyncTests
 	{
-		private static string linkedCr(StubWorld world, Bug bug)
-		{
-			Assert.True(new Sync().CreateCR(bug, world.Info, world.Log));
-			bug.Refresh();
-			return (string)bug.get_Field("BG_USER_01");
-		}
-
 		[Fact]
 		public void CreateCRSubmitsTheMappedDefectAndLinksBothWays()
 		{
@@ -23,7 +16,7 @@ namespace Caltavio.Tests
 				Bug bug = world.NewBug("Login fails", "New");
 				world.AttachToBug(bug, world.File("trace.log", "stack trace"), 1);
 
-				string cr = linkedCr(world, bug);
+				string cr = world.LinkedCr(bug);
 
 				Assert.False(string.IsNullOrEmpty(cr));
 				Assert.Equal("Login fails", world.CrValue(cr, "problem_synopsis"));
@@ -54,7 +47,7 @@ namespace Caltavio.Tests
 			using (StubWorld world = new StubWorld())
 			{
 				Bug bug = world.NewBug("Login fails", "New");
-				string cr = linkedCr(world, bug);
+				string cr = world.LinkedCr(bug);
 
 				bug.set_Field("BG_DESCRIPTION", "New steps");
 				bug.set_Field("BG_STATUS", "Open");
@@ -83,7 +76,7 @@ namespace Caltavio.Tests
 			using (StubWorld world = new StubWorld())
 			{
 				Bug first = world.NewBug("First", "New");
-				string cr = linkedCr(world, first);
+				string cr = world.LinkedCr(first);
 				Bug second = world.NewBug("Second", "New");
 				world.SetAuditTime("2099-01-01 00:00:00");
 
@@ -98,7 +91,7 @@ namespace Caltavio.Tests
 			using (StubWorld world = new StubWorld())
 			{
 				Bug bug = world.NewBug("Login fails", "New");
-				string cr = linkedCr(world, bug);
+				string cr = world.LinkedCr(bug);
 				world.AttachToBug(bug, world.File("defect.txt", "from the defect"), 1);
 				world.AttachToBug(bug, "http://wiki/login", 2);
 				world.Info.csapi.get_CreateAttachmentObjectFromFileName(world.Info.theUser, cr, "attachment", "cr.txt", "CRLF",
