@@ -14,7 +14,6 @@ namespace TDAPIOLELib
 
 	public interface IList : IEnumerable
 	{
-		int Count { get; }
 	}
 
 	public class List : IList
@@ -25,8 +24,6 @@ namespace TDAPIOLELib
 		{
 			this.items = items;
 		}
-
-		public int Count { get { return items.Count; } }
 
 		public IEnumerator GetEnumerator()
 		{

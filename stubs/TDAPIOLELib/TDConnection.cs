@@ -213,10 +213,6 @@ namespace TDAPIOLELib
 			{
 				return null;
 			}
-			if (value is byte[])
-			{
-				return Convert.ToBase64String((byte[])value);
-			}
 			return Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
