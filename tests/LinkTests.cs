@@ -46,6 +46,38 @@ namespace Caltavio.Tests
 		}
 
 		[Fact]
+		public void AnAttributeEntryWithoutASyncTypeIsSkipped()
+		{
+			using (StubWorld world = new StubWorld())
+			{
+				File.WriteAllText(world.LinkFile, File.ReadAllText(world.LinkFile).Replace("<entry synctype=\"BG_SEVERITY\">SYNC_CCM2TD</entry>", ""));
+				WorkerFormatter info = new WorkerFormatter(world.LinkFile, world.Log);
+				Assert.True(info.readLinkInformation());
+				Assert.False(info.attributemap.ContainsKey("BG_SEVERITY"));
+				Assert.Equal("problem_number", info.attributemap["BG_USER_01"]);
+			}
+		}
+
+		[Fact]
+		public void AMalformedLinkFileLeavesItsLockFree()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "tdcsLinks_broken_" + System.Guid.NewGuid().ToString("N") + ".xml");
+			File.WriteAllText(file, "<TDCSLink><section name=\"Profile\">");
+			Assert.ThrowsAny<System.Xml.XmlException>(delegate { new LinkDefinition(file, CommonLogger.Instance("Tests")); });
+			MutexHelper helper = new MutexHelper(CommonLogger.Instance("Tests"));
+			Mutex lockOfTheFile = null;
+			Thread other = new Thread(delegate()
+			{
+				lockOfTheFile = helper.acquireMutex("Elvator.Integration.tdcs.LinkFile." + Path.GetFileName(file), 100);
+				if (lockOfTheFile != null)
+					helper.freeLinkFileMutex(lockOfTheFile, Path.GetFileName(file));
+			});
+			other.Start();
+			other.Join();
+			Assert.NotNull(lockOfTheFile);
+		}
+
+		[Fact]
 		public void MissingLinkFileIsNotRead()
 		{
 			WorkerFormatter info = new WorkerFormatter(Path.Combine(Path.GetTempPath(), "no-such-link.xml"), CommonLogger.Instance("Tests"));

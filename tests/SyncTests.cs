@@ -42,6 +42,17 @@ namespace Caltavio.Tests
 		}
 
 		[Fact]
+		public void CreateCRThatCannotLinkTheDefectReportsAFailure()
+		{
+			using (StubWorld world = new StubWorld())
+			{
+				world.Info.attributemap.Remove("BG_USER_01");
+				world.Info.attributemap["BG_USER_09"] = "problem_number";
+				Assert.False(new Sync().CreateCR(world.NewBug("Crash", "New"), world.Info, world.Log));
+			}
+		}
+
+		[Fact]
 		public void SyncDefectPushesPullsAndFollowsTheLifecycles()
 		{
 			using (StubWorld world = new StubWorld())
@@ -111,6 +122,7 @@ namespace Caltavio.Tests
 				Assert.Equal("http://wiki/login\r\n", weblink(world, cr));
 
 				world.AttachToBug(bug, "http://wiki/logout", 2);
+				File.WriteAllText(sync.getAttachmentDownloadPath(cr, "weblink.txt"), "http://an/older/and/longer/list/of/links\r\n");
 				sync.CreateAttachments(bug, cr, world.Info, world.Log);
 				Assert.Equal("http://wiki/login\r\nhttp://wiki/logout\r\n", weblink(world, cr));
 				Assert.Equal(3, world.CrAttachments(cr).Count);

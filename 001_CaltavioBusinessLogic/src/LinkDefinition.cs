@@ -188,8 +188,15 @@ namespace Caltavio.BusinessLogic
             // With no lock, nothing is parsed and every field keeps its earlier value.
             if(mu!=null)
 			{
-                this.local_read();
-                mh.freeLinkFileMutex(mu, Path.GetFileName(this.file_name));
+                // The lock is freed even when the file cannot be parsed.
+                try
+                {
+                    this.local_read();
+                }
+                finally
+                {
+                    mh.freeLinkFileMutex(mu, Path.GetFileName(this.file_name));
+                }
 			}
         }
 

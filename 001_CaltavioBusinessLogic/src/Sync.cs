@@ -75,9 +75,8 @@ namespace Caltavio.BusinessLogic
 								"Data_Report_Object",
 								szquery_string,
 								"problem_number");
-							// Only a null query result counts as not modifiable; an empty result
-							// still returns true.
-							if(thequery_object == null)
+							// A null or empty query result means the CR is not modifiable here.
+							if(thequery_object == null || thequery_object.DataSize == 0)
 							{
 								myLog.info("    "+csproblem+ "can't be modified in this Data base");
 								returnCode = false;
@@ -293,11 +292,10 @@ namespace Caltavio.BusinessLogic
 						    }
 
 						    //set bug status
-						    if(CR.Length > 0)
+						    if(CR.Length > 0 && GetCRFieldName(WorkerInfo).Length > 0)
 						    {
 								// Stores the new CR number in the defect field mapped to
-								// problem_number; an empty name returned by GetCRFieldName is
-								// still passed to set_Field.
+								// problem_number, when a field is mapped to it.
 								mybug.set_Field(GetCRFieldName(WorkerInfo),CR);
 								mybug.Post();
 								mybug.Refresh();
@@ -350,6 +348,7 @@ namespace Caltavio.BusinessLogic
 					catch (Exception ex) 
 					{
 						myLog.error(prefix+"Error While submitting CR: "+ex.ToString());
+						returncode = false;
 				    }
 				}
 				else 
@@ -360,6 +359,7 @@ namespace Caltavio.BusinessLogic
 			catch(Exception e)
 			{
 				myLog.error(prefix+e.ToString());
+				returncode = false;
 			}
 			finally
 			{
@@ -702,9 +702,8 @@ namespace Caltavio.BusinessLogic
 						}
 						if(needToCreateWebLink)
 						{
-							// OpenOrCreate does not truncate, so shorter new content leaves the
-							// tail of an older file in place.
-							System.IO.FileStream fileStream  = new System.IO.FileStream(webAddressFileName,System.IO.FileMode.OpenOrCreate,System.IO.FileAccess.ReadWrite);
+							// Create truncates a file left from an earlier run.
+							System.IO.FileStream fileStream  = new System.IO.FileStream(webAddressFileName,System.IO.FileMode.Create,System.IO.FileAccess.ReadWrite);
 							StreamWriter streamWriter = new StreamWriter(fileStream);
 							streamWriter.Write(wa);
 							streamWriter.Close();
@@ -833,8 +832,8 @@ namespace Caltavio.BusinessLogic
 			string szFileDirectory;
 			int iIndex;
 			iIndex = -1;
-			// These extensions are uploaded as BINARY; all others as CRLF text. The match is
-			// case-sensitive, so ".JPG" counts as text.
+			// These extensions are uploaded as BINARY, whatever their case; all others as CRLF
+			// text.
 			string[] patterns = {".bmp",".jpg",".gif",".png"
                                 ,".dib",".tiff",".ico",".exe"
                                 ,".dll",".zip"
@@ -854,7 +853,7 @@ namespace Caltavio.BusinessLogic
 				if(!System.IO.File.Exists(szFileDirectory))
 					return returnCode;//no need to search. not exists
 				System.IO.FileInfo myInfo = new System.IO.FileInfo(szFileDirectory);
-				string myExtendsion = myInfo.Extension;
+				string myExtendsion = myInfo.Extension.ToLower();
 				foreach(string pattern in patterns)
 				{
 					if(myExtendsion.CompareTo(pattern) == 0)
@@ -1028,12 +1027,12 @@ namespace Caltavio.BusinessLogic
 			try
 			{
 				object vts = mybug.get_Field("BG_VTS");
-				//BG_VTS field could be Int32, DateTime or string
+				//BG_VTS field could be Int32 (seconds since 1970 UTC), DateTime or string
 				string defectVTSString;
 				if(vts is System.Int32)
 				{
 					myLog.debug("BG_VTS field  is Int32 " + ((int)vts).ToString());
-					defectVTSString = ((int)vts).ToString();
+					defectVTSString = convertDateTimeToString(DateTimeOffset.FromUnixTimeSeconds((int)vts).LocalDateTime, myLog);
 				}
 				else if(vts is System.DateTime)
 				{
@@ -1734,7 +1733,6 @@ namespace Caltavio.BusinessLogic
 									Marshal.ReleaseComObject(theitem);
 									theitem = null;
 								}
-								result = true;
 							}
 						}
 					}
@@ -2524,11 +2522,13 @@ namespace Caltavio.BusinessLogic
 			bool skiptSyncFor2ndTime = false;
 			string bugAndCrInfo = mybug.ID.ToString();
 			// Skips a pair only when a last sync time exists, the CR is not in the modified list,
-			// and the defect's BG_VTS is earlier; the cast assumes BG_VTS is a DateTime.
+			// and the defect's BG_VTS is earlier; BG_VTS is read in the forms SyncDefect reads.
 			if (lastSyncTime != null && lastSyncTime.Length > 0
 				&& !crList.ContainsKey(csproblem))
 			{
-                DateTime defectVTS = (System.DateTime)mybug.get_Field("BG_VTS");
+                object vts = mybug.get_Field("BG_VTS");
+                DateTime defectVTS = vts is System.DateTime ? (System.DateTime)vts : vts is System.Int32
+                    ? DateTimeOffset.FromUnixTimeSeconds((int)vts).LocalDateTime : convertStringToDateTime((string)vts);
 				myLog.debug("Bug " + bugAndCrInfo + " modify time = " 
 					+ defectVTS.ToString());
                 System.DateTime lastSyncTimeDT = convertStringToDateTime(lastSyncTime);

@@ -406,15 +406,14 @@ namespace Caltavio.BusinessLogic
 			{
 				string attvalue = (string)doc.GetValue("Attributes",keylist[i]);
 				myLog.debug("   attvalue="+attvalue);
-				// Entries with an empty value are skipped. attvalue is null when the entry has no
-				// value, so Length would throw here.
-				if (attvalue.Length > 0)
+				// Entries with an empty or missing value are skipped.
+				if (attvalue != null && attvalue.Length > 0)
 				{
 					string syncvalue = (string)doc.GetValueSyncType("Attributes",keylist[i]);
 					myLog.debug("   syncvalue="+syncvalue);
 					// A mapping is stored only when both the attribute value and its sync type are
 					// non-empty, so attributemap and syncMethodMap always have the same keys.
-					if (syncvalue.Length > 0)
+					if (syncvalue != null && syncvalue.Length > 0)
 					{
 						myLog.debug("Adding hash key-value pair " + keylist[i] + " " + attvalue + " " +syncvalue);
 						attributemap[keylist[i]] = attvalue;
