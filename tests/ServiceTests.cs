@@ -24,7 +24,11 @@ namespace Caltavio.Tests
 
 		private static int count(StubWorld world, string text)
 		{
-			string file = linkLog(world);
+			return count(linkLog(world), text);
+		}
+
+		private static int count(string file, string text)
+		{
 			if (!File.Exists(file))
 				return 0;
 			// Shared for writing, so that the worker's logger can go on appending meanwhile.
@@ -34,10 +38,15 @@ namespace Caltavio.Tests
 
 		private static void waitFor(StubWorld world, string text, int atLeast)
 		{
+			waitFor(linkLog(world), text, atLeast);
+		}
+
+		private static void waitFor(string file, string text, int atLeast)
+		{
 			Stopwatch watch = Stopwatch.StartNew();
-			while (count(world, text) < atLeast)
+			while (count(file, text) < atLeast)
 			{
-				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(90), "no '" + text + "' in " + linkLog(world));
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(90), "no '" + text + "' in " + file);
 				Thread.Sleep(200);
 			}
 		}
@@ -174,6 +183,65 @@ namespace Caltavio.Tests
 
 				runCycle(world);
 				Assert.Equal(skipped + 1, count(world, "Skipping sync for CR 999"));
+			}
+		}
+
+		[Fact]
+		public void ALinkOfAnotherVersionOrWithoutANumericSyncTimeEndsItsWorkerOnly()
+		{
+			StubWorld.Link link = StubWorld.NewLink();
+			link.currentVersion = LinkDefinition.Version_tdcs32;
+			using (StubWorld world = new StubWorld(link))
+			{
+				int ended = count(world, "thread terminated"), notANumber = count(world, "Sync Time is not a number: soon");
+				WorkerInstance worker = new WorkerInstance(new WorkerFormatter(world.LinkFile, world.Log));
+				worker.StartService();
+				waitFor(world, "thread terminated", ended + 1);
+				MutexHelper helper = new MutexHelper(world.Log);
+				Mutex mutex = helper.acquireSyncMutexImmediately("tdcsLinks_001.xml");
+				Assert.NotNull(mutex);
+				helper.freeSyncMutex(mutex, "tdcsLinks_001.xml");
+				worker.Dispose();
+
+				link.currentVersion = LinkDefinition.Version_current;
+				link.op_syncTime = "soon";
+				link.save(world.LinkFile);
+				worker = new WorkerInstance(new WorkerFormatter(world.LinkFile, world.Log));
+				worker.StartService();
+				waitFor(world, "thread terminated", ended + 2);
+				Assert.Equal(notANumber + 1, count(world, "Sync Time is not a number: soon"));
+				worker.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// A malformed link file beside a good one, in a program folder of their own, with the
+		/// service started and stopped as the README does.
+		/// </summary>
+		[Fact]
+		public void AMalformedLinkFileLeavesTheScanAndTheOtherWorkersRunning()
+		{
+			using (StubWorld world = new StubWorld())
+			{
+				string app = Path.Combine(world.Root, "app");
+				Directory.CreateDirectory(Path.Combine(app, "LinkFiles"));
+				foreach (string name in new[] { "BusinessLogic.dll", "CSLIBLib.dll", "TDAPIOLELib.dll", "Mono.Data.Sqlite.dll", "CaltavioService.exe", "mono-service.exe" })
+					File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), Path.Combine(app, name));
+				File.Copy(world.LinkFile, Path.Combine(app, "LinkFiles", "tdcsLinks_001.xml"));
+				File.WriteAllText(Path.Combine(app, "LinkFiles", "tdcsLinks_000.xml"), "<TDCSLink><section name=\"Profile\">");
+				ProcessStartInfo start = new ProcessStartInfo("mono", "mono-service.exe -l:" + Path.Combine(world.Root, "service.lock") + " -d:" + app + " " + Path.Combine(app, "CaltavioService.exe"));
+				start.UseShellExecute = false;
+				start.WorkingDirectory = app;
+				Process service = Process.Start(start);
+				string linkLog = Path.Combine(app, "logs", world.Info.LinkName + ".txt");
+				waitFor(Path.Combine(app, "logs", "SyncServiceLog.txt"), "tdcsLinks_000.xml: Unable to Start Process", 1);
+				waitFor(linkLog, "go to sleep", 1);
+				Process.Start("kill", service.Id.ToString()).WaitForExit();
+				bool exited = service.WaitForExit(90000);
+				if (!exited)
+					service.Kill();
+				Assert.True(exited);
+				Assert.Equal(1, count(linkLog, "thread terminated"));
 			}
 		}
 

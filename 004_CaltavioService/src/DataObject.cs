@@ -227,11 +227,24 @@ namespace Caltavio.Service
                                     this.CLogger.debug("Constructing WorkerFormatter object for " + link + " ...");
                                     WorkerFormatter workerFormatter = new WorkerFormatter(link, this.CLogger);
                                     this.CLogger.debug("New workerformatter object constructed.");
-									WorkerInstance workerInstance = this.AddProcess( workerFormatter );
+									WorkerInstance workerInstance;
+									lock (this.workerReferences)
+									{
+										workerInstance = this.AddProcess( workerFormatter );
+									}
 									if( workerInstance != null )
 									{
                                         this.CLogger.debug("Successfully add WorkerFormatter object");
-										workerInstance.StartService();
+                                        try
+                                        {
+                                            workerInstance.StartService();
+                                        }
+                                        catch (ApplicationException e)
+                                        {
+                                            // Only this link failed, for example on a malformed
+                                            // link file; the next scan tries it again.
+                                            LogError("Service Start Failed: " + link + ": " + e.Message);
+                                        }
                                         // With more than one link, each worker start is followed
                                         // by a 6-second delay; with one link there is no delay.
                                         if (linkFileList.Count > 1)
@@ -372,24 +385,30 @@ namespace Caltavio.Service
             LogInformation("Calling stop on service");
 			
 			// For every workerInstance, stop the Thread and remove it from the list
-            foreach (WorkerInstance workerInstance in this.workerReferences.Values)
-			{
-				workerInstance.Dispose( true );
-			}
+            lock (this.workerReferences)
+            {
+                foreach (WorkerInstance workerInstance in this.workerReferences.Values)
+                {
+                    workerInstance.Dispose( true );
+                }
+            }
 
 			// Wait for the service to completely stop
 			while ( true )
 			{
 				bool allStopped = true;
-				foreach ( WorkerInstance workerInstance in this.workerReferences.Values )
+				lock (this.workerReferences)
 				{
-
-					// isObjectDisposed turns true as soon as Dispose has run, not when the worker
-					// thread has ended, so this loop does not wait for the threads.
-					bool pStopped = workerInstance.isObjectDisposed();
-					if ( !pStopped )
+					foreach ( WorkerInstance workerInstance in this.workerReferences.Values )
 					{
-						allStopped = false;
+
+						// isObjectDisposed turns true as soon as Dispose has run, not when the worker
+						// thread has ended, so this loop does not wait for the threads.
+						bool pStopped = workerInstance.isObjectDisposed();
+						if ( !pStopped )
+						{
+							allStopped = false;
+						}
 					}
 				}
 
@@ -451,9 +470,12 @@ namespace Caltavio.Service
             LogInformation("Pause service...");
             // Workers that the scanner adds after this point are not paused.
             this.scanPaused = true;
-            foreach (WorkerInstance workerInstance in this.workerReferences.Values)
+            lock (this.workerReferences)
             {
-                workerInstance.PauseService();
+                foreach (WorkerInstance workerInstance in this.workerReferences.Values)
+                {
+                    workerInstance.PauseService();
+                }
             }
             LogInformation("Service Paused");
         }
@@ -463,9 +485,12 @@ namespace Caltavio.Service
         {
             LogInformation("Continue service...");
             this.scanPaused = false;
-            foreach (WorkerInstance workerInstance in this.workerReferences.Values)
+            lock (this.workerReferences)
             {
-                workerInstance.ContinueService();
+                foreach (WorkerInstance workerInstance in this.workerReferences.Values)
+                {
+                    workerInstance.ContinueService();
+                }
             }
             LogInformation("Service Resumed");
         }
@@ -487,12 +512,11 @@ namespace Caltavio.Service
 
         private void LogError(string logMessage)
         {
+            // The file log line comes first, so a failing event log write does not lose it.
+            this.CLogger.error(logMessage);
             try
             {
-                // If the event log write throws, the file log line below is skipped as well.
                 EventLog.WriteEntry(this.serviceDesc + ": " + logMessage, System.Diagnostics.EventLogEntryType.Error);
-                
-                this.CLogger.error(logMessage);
             }
             catch (Exception) { }
         }
@@ -604,7 +628,8 @@ namespace Caltavio.RepositorySyncService
             // 
             // serviceInstaller1
             // 
-            this.serviceInstaller1.ServiceName = sName;
+            this.serviceInstaller1.ServiceName = Caltavio.Service.ServiceControl.ServiceControlName;
+            this.serviceInstaller1.DisplayName = sName;
             this.serviceInstaller1.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
             // 
             // CaltavioProjectInstaller

@@ -225,8 +225,8 @@ namespace Caltavio.Service
                         if (this.workerInstance.WorkerInfo.currentVersion.CompareTo("tdcs3.7") != 0)
                         {
                             TLogger.info("Link File version is not tdcs3.7. Update  you  link configuration by loading the link files in LifeCycle Manager and save the link file. ....This worker thread going to termiate.");
-                            // break leaves the loop without calling freeSyncMutex below, so the
-                            // mutex is never released on this path.
+                            // break skips the freeSyncMutex below, so the mutex is released here.
+                            mutexHelper.freeSyncMutex(mutex, this.workerInstance.WorkerInfo.ProcessName);
                             break;
 
                         }
@@ -254,10 +254,15 @@ namespace Caltavio.Service
                 checkPauseStatus();
 
                 // A synctime of "0" means no delay, so the next sync starts at once. A non-numeric
-                // value makes int.Parse throw, and that exception escapes the thread.
+                // value ends the loop, as a link file of another version does.
                 if (workerRunning && (workerInstance.WorkerInfo.synctime != "0"))
                 {
-                    int sleepTime = int.Parse(this.workerInstance.WorkerInfo.synctime);
+                    int sleepTime;
+                    if (!int.TryParse(this.workerInstance.WorkerInfo.synctime, out sleepTime))
+                    {
+                        TLogger.error("Sync Time is not a number: " + this.workerInstance.WorkerInfo.synctime + ". This worker thread is going to terminate.");
+                        break;
+                    }
 
                     TimeSpan timeSpan;
 
@@ -356,7 +361,7 @@ namespace Caltavio.Service
 
 
         /// <summary>
-        /// Clears the flag and interrupts the worker only if a thread was created. It does not wait
+        /// Clears the flag, and interrupts the worker if a thread was created. It does not wait
         /// for the thread to finish, so callers must poll for completion.
         /// </summary>
         internal void StopService()
@@ -368,11 +373,11 @@ namespace Caltavio.Service
             }
 			try
 			{
+                workerRunning = false;
+
                 if (thread != null)
                 {
                     this.CLogger.debug("Call Interrupt() to " + workerInstance.WorkerInfo.ProcessName + ",  " + workerInstance.WorkerInfo.LinkName);
-
-                    workerRunning = false;
 
                     // Wakes the thread from Sleep; a thread inside ProcessMessage is interrupted
                     // at its next blocking call.

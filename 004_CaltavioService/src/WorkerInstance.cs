@@ -131,6 +131,10 @@ namespace Caltavio.Service
             // Repeated calls, including the finalizer after an explicit Dispose, do nothing.
             if (!isDisposed)
             {
+                // Stopping comes first, while the event log is still there to be written and
+                // closed.
+                StopService();
+
                 // If disposing equals true, dispose all managed
                 // and unmanaged resources.
                 if (disposing)
@@ -140,9 +144,7 @@ namespace Caltavio.Service
                 }
 
                 // Release unmanaged resources. If disposing is false,
-                // only the following code is executed.
-                StopService();
-
+                // only the stop above and the following code are executed.
                 isDisposed = true;
 
 
@@ -265,8 +267,15 @@ namespace Caltavio.Service
         internal void StopService()
         {
             // Does nothing when not running, so a stop that follows an earlier stop returns at
-            // once.
-            if (workerRunning)
+            // once. The check and the clearing are one step, so of two stops at once only one
+            // runs.
+            bool stopping;
+            lock (this)
+            {
+                stopping = workerRunning;
+                workerRunning = false;
+            }
+            if (stopping)
             {
                 LogInformation("Process Stopping");
 
