@@ -190,6 +190,21 @@ namespace Caltavio.Tests
 		}
 
 		[Fact]
+		public void RefreshingTheAttributeTabShowsTheAttributesTheServersStillHave()
+		{
+			MyWizardForm wizard = wizardOnPage(1);
+			GlacialListView list = wizard.wData.attrMapping_ctrl;
+			row(list, "BG_SEVERITY").SubItems[1].Text = "no_longer_there";
+			row(list, "BG_USER_01").SubItems[1].Text = "None";
+			LinkData data = new LinkData(wizard.wData, logger);
+			Assert.True(data.reGetTDInfo(1) && data.reGetCSInfo(1));
+			data.refreshAttributeTab(list, data);
+			Assert.Equal("None", row(list, "BG_SEVERITY").SubItems[1].Text);
+			Assert.Equal("problem_number", row(list, "BG_USER_01").SubItems[1].Text);
+			Assert.Equal("crstatus", row(list, "BG_STATUS").SubItems[1].Text);
+		}
+
+		[Fact]
 		public void ChoosingAnAttributeThatAnotherFieldMapsWarnsAndResetsToNone()
 		{
 			MyWizardForm wizard = wizardOnPage(1);

@@ -316,6 +316,9 @@ namespace MainApp
                             itemGroup.SubItems[2].DisableEmbeddedControl = false;
                         }
                     }
+
+                    // The row shows, and the link saves, the attribute chosen above.
+                    itemGroup.SubItems[1].Text = ctrl.Text;
                 } 
                 else 
                 {
