@@ -60,7 +60,7 @@ namespace Caltavio.BusinessLogic
 						// The problem number is the text after the first delimiter ("#" when none
 						// is set), e.g. "db1#42" gives "42".
 						int iindex = csproblem.IndexOf(szdelimiter);
-						GC.KeepAlive(thequery_object.CleanUp);
+						_ = thequery_object.CleanUp;
 						Marshal.ReleaseComObject(thequery_object);
 						thequery_object = null;
 						Marshal.ReleaseComObject(theitem_object);
@@ -83,7 +83,7 @@ namespace Caltavio.BusinessLogic
 							}
 							else
 							{
-								GC.KeepAlive(thequery_object.CleanUp);
+								_ = thequery_object.CleanUp;
 								Marshal.ReleaseComObject(thequery_object);
 								thequery_object = null;
 							}
@@ -97,7 +97,7 @@ namespace Caltavio.BusinessLogic
 
 				if(thequery_object != null)
 				{
-					GC.KeepAlive(thequery_object.CleanUp);
+					_ = thequery_object.CleanUp;
 					Marshal.ReleaseComObject(thequery_object);
 					thequery_object = null;
 				}
@@ -111,7 +111,7 @@ namespace Caltavio.BusinessLogic
 			{
 				if(thequery_object != null)
 				{
-					GC.KeepAlive(thequery_object.CleanUp);
+					_ = thequery_object.CleanUp;
 					Marshal.ReleaseComObject(thequery_object);
 					thequery_object = null;
 				}
@@ -258,7 +258,7 @@ namespace Caltavio.BusinessLogic
 					{	
 						crcreated = WorkerInfo.csapi.get_SubmitCR(WorkerInfo.theUser,thevector_object);
 
-						GC.KeepAlive(thevector_object.CleanUp);
+						_ = thevector_object.CleanUp;
 						Marshal.ReleaseComObject(thevector_object);
 						thevector_object = null;
 						if(theitem_object != null)
@@ -284,7 +284,7 @@ namespace Caltavio.BusinessLogic
 						        theitem_object.Value = tempstring;
 						        WorkerInfo.csapi.get_ModifyCR(WorkerInfo.theUser, thevector_object);
 
-								GC.KeepAlive(thevector_object.CleanUp);
+								_ = thevector_object.CleanUp;
 								Marshal.ReleaseComObject(thevector_object);
 								thevector_object = null;
 								Marshal.ReleaseComObject(theitem_object);
@@ -365,7 +365,7 @@ namespace Caltavio.BusinessLogic
 			{
 				if(thevector_object != null)
 				{
-					GC.KeepAlive(thevector_object.CleanUp);
+					_ = thevector_object.CleanUp;
 					Marshal.ReleaseComObject(thevector_object);
 					thevector_object = null;
 				}
@@ -720,7 +720,7 @@ namespace Caltavio.BusinessLogic
 
 				if(thequery_object != null)
 				{
-					GC.KeepAlive(thequery_object.CleanUp);
+					_ = thequery_object.CleanUp;
 					Marshal.ReleaseComObject(thequery_object);
 					thequery_object = null;
 				}
@@ -737,7 +737,7 @@ namespace Caltavio.BusinessLogic
 			{
 				if(thequery_object != null)
 				{
-					GC.KeepAlive(thequery_object.CleanUp);
+					_ = thequery_object.CleanUp;
 					Marshal.ReleaseComObject(thequery_object);
 					thequery_object = null;
 				}
@@ -941,7 +941,7 @@ namespace Caltavio.BusinessLogic
 
 				if(thevector_object != null)
 				{
-					GC.KeepAlive(thevector_object.CleanUp);
+					_ = thevector_object.CleanUp;
 					Marshal.ReleaseComObject(thevector_object);
 					thevector_object = null;
 				}	
@@ -956,7 +956,7 @@ namespace Caltavio.BusinessLogic
 			{
 				if(thevector_object != null)
 				{
-					GC.KeepAlive(thevector_object.CleanUp);
+					_ = thevector_object.CleanUp;
 					Marshal.ReleaseComObject(thevector_object);
 					thevector_object = null;
 				}
@@ -1122,7 +1122,7 @@ namespace Caltavio.BusinessLogic
 						myLog.error("Sync for defect "+mybug.ID.ToString()+" cancelled because the 'td_problem' attribute of the CR is empty or contains the ID of a different defect");
 						Marshal.ReleaseComObject(theitem_object);
 						theitem_object = null;
-						GC.KeepAlive(thevector_object.CleanUp);
+						_ = thevector_object.CleanUp;
 						Marshal.ReleaseComObject(thevector_object);
 						thevector_object = null;
 						return false;
@@ -1136,7 +1136,7 @@ namespace Caltavio.BusinessLogic
 				else
 				{
 					myLog.error("Unable to sync this defect because the CR does not have attribute 'td_problem'");
-					GC.KeepAlive(thevector_object.CleanUp);
+					_ = thevector_object.CleanUp;
 					Marshal.ReleaseComObject(thevector_object);
 					thevector_object = null;
 					// A CR without td_problem returns true, unlike the other failures, so the
@@ -1145,7 +1145,7 @@ namespace Caltavio.BusinessLogic
 				}
 				if(thevector_object != null)
 				{
-					GC.KeepAlive(thevector_object.CleanUp);
+					_ = thevector_object.CleanUp;
 					Marshal.ReleaseComObject(thevector_object);
 					thevector_object = null;
 				}
@@ -1638,7 +1638,7 @@ namespace Caltavio.BusinessLogic
 				}
 				if(thevector != null)
 				{
-					GC.KeepAlive(thevector.CleanUp);
+					_ = thevector.CleanUp;
 					Marshal.ReleaseComObject(thevector);
 					thevector = null;
 				}
@@ -1653,7 +1653,7 @@ namespace Caltavio.BusinessLogic
 			{
 				if(thevector != null)
 				{
-					GC.KeepAlive(thevector.CleanUp);
+					_ = thevector.CleanUp;
 					Marshal.ReleaseComObject(thevector);
 					thevector = null;
 				}
@@ -1704,7 +1704,7 @@ namespace Caltavio.BusinessLogic
 								WorkerInfo.csapi.get_TransitionCR(WorkerInfo.theUser, thevector);
 								if(thevector != null)
 								{
-									GC.KeepAlive(thevector.CleanUp);
+									_ = thevector.CleanUp;
 									Marshal.ReleaseComObject(thevector);
 									thevector = null;
 								}
@@ -1725,7 +1725,7 @@ namespace Caltavio.BusinessLogic
 						{
 							if(thevector != null)
 							{
-								GC.KeepAlive(thevector.CleanUp);
+								_ = thevector.CleanUp;
 								Marshal.ReleaseComObject(thevector);
 								thevector = null;
 								if(theitem != null)
@@ -2330,7 +2330,7 @@ namespace Caltavio.BusinessLogic
 				if (thequery_object != null)
 				{
 
-						GC.KeepAlive(thequery_object.CleanUp);
+						_ = thequery_object.CleanUp;
 						Marshal.ReleaseComObject(thequery_object);
 						thequery_object = null;
 
@@ -2345,7 +2345,7 @@ namespace Caltavio.BusinessLogic
 				if (thequery_object != null)
 				{	
 
-						GC.KeepAlive(thequery_object.CleanUp);
+						_ = thequery_object.CleanUp;
 						Marshal.ReleaseComObject(thequery_object);
 						thequery_object = null;
 
@@ -2408,7 +2408,7 @@ namespace Caltavio.BusinessLogic
 
 					if (thequery_object != null)
 					{
-						GC.KeepAlive(thequery_object.CleanUp);
+						_ = thequery_object.CleanUp;
 						Marshal.ReleaseComObject(thequery_object);
 						thequery_object = null;
 
@@ -2423,7 +2423,7 @@ namespace Caltavio.BusinessLogic
 					if (thequery_object != null)
 					{
 						
-							GC.KeepAlive(thequery_object.CleanUp);
+							_ = thequery_object.CleanUp;
 							Marshal.ReleaseComObject(thequery_object);
 							thequery_object = null;
 
