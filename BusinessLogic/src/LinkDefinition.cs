@@ -253,8 +253,7 @@ namespace Caltavio.BusinessLogic
                 string sectionName = sectionNode.Attributes["name"].Value;
                 switch (sectionName)
                 {
-                    // Same text as TAG_section_name_profile.
-                    case "Profile":
+                    case TAG_section_name_profile:
                         foreach (XmlNode entryNode in sectionNode.ChildNodes)
                         {
                             string entryName = entryNode.Attributes["name"].Value;

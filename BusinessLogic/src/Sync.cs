@@ -2394,7 +2394,7 @@ namespace Caltavio.BusinessLogic
 								"\t"+((IcsObjectData)	thevector_object.get_DataObject(1)).Value);
 							// Columns are read by position, following the requested order
 							// problem_number|modify_time|td_problem, so the value is td_problem.
-							retlist[szcrvalue]= (string)((IcsObjectData)
+							retlist[szcrvalue]= ((IcsObjectData)
 								thevector_object.get_DataObject(2)).Value;
 							Marshal.ReleaseComObject(thevector_object);
 							thevector_object = null;
@@ -2639,7 +2639,7 @@ namespace Caltavio.BusinessLogic
 			// "1000000000123" gives 1000000000 seconds, which is 2001-09-09 01:46:40 UTC shown in
 			// local time. A string shorter than three characters throws.
 			long cstime = (10000000 * seconds)+
-				(long)116444736000000000;
+				116444736000000000;
 
 			DateTime result = DateTime.FromFileTime(cstime);
             return result;

@@ -95,7 +95,7 @@ namespace Caltavio.BusinessLogic
 
 		public SFProcessStatus ProcessStatus;
 
-		public string currentVersion = "tdcs3.7";
+		public string currentVersion = LinkDefinition.Version_current;
 
 		/// <summary>
 		/// Profile name comes from the file name; the other settings stay unset until
@@ -310,8 +310,8 @@ namespace Caltavio.BusinessLogic
 			doc = null;
 			doc = new Xml(linkFilePath);
 
-			ProcessDesc = (string) doc.GetValue("Profile", "Profile");
-			currentVersion = (string) doc.GetValue("Profile", "current Version");
+			ProcessDesc = doc.GetValue("Profile", "Profile");
+			currentVersion = doc.GetValue("Profile", "current Version");
 			myLog.debug(currentVersion);
 			myLog.debug(ProcessDesc);
 
@@ -324,35 +324,35 @@ namespace Caltavio.BusinessLogic
 				LinkName = "";
 			}
 
-			TDservername = (string)doc.GetValue("TestDirector", "Server Name");
+			TDservername = doc.GetValue("TestDirector", "Server Name");
 			myLog.debug(TDservername);
 
-			TDdomain = (string)doc.GetValue("TestDirector", "Domain");
+			TDdomain = doc.GetValue("TestDirector", "Domain");
 			myLog.debug(TDdomain);
 
-			TDprojectname = (string)doc.GetValue("TestDirector", "Project Name");
+			TDprojectname = doc.GetValue("TestDirector", "Project Name");
 			myLog.debug(TDprojectname);
 
-			TDuser = (string)doc.GetValue("TestDirector", "userID");
+			TDuser = doc.GetValue("TestDirector", "userID");
 			myLog.debug(TDuser);
 
 			// Passwords are stored encoded in the profile and are not logged.
-			TDpassword = pwUtil.recoverPassword((string) doc.GetValue("TestDirector","password"));
+			TDpassword = pwUtil.recoverPassword(doc.GetValue("TestDirector","password"));
 
-			TDTimezoneId = (string)doc.GetValue("TestDirector", "TimezoneId");
+			TDTimezoneId = doc.GetValue("TestDirector", "TimezoneId");
 			myLog.debug(TDTimezoneId);
 
-			TDTimezone = (string)doc.GetValue("TestDirector", "Timezone");
+			TDTimezone = doc.GetValue("TestDirector", "Timezone");
 			myLog.debug(TDTimezone);
 
-			TDcustomQuery = (string)doc.GetValue("Custom Queries", "TD Custom Query");
+			TDcustomQuery = doc.GetValue("Custom Queries", "TD Custom Query");
 			myLog.dev_only(TDcustomQuery);
 
-			CSCustomQuery = (string)doc.GetValue("Custom Queries", "CS Custom Query Value");
+			CSCustomQuery = doc.GetValue("Custom Queries", "CS Custom Query Value");
 			if (CSCustomQuery != null)
 			{
 				myLog.dev_only(CSCustomQuery);
-				string state = (string)doc.GetValue("Custom Queries", "CS Custom Query State");
+				string state = doc.GetValue("Custom Queries", "CS Custom Query State");
 				if (state != null)
 				{
 					// Only the exact string "0" turns the custom query off; any other stored value
@@ -379,24 +379,24 @@ namespace Caltavio.BusinessLogic
 				CSCustomQuery = "";
 			}
 
-			CSServername = (string)doc.GetValue("ChangeSynergy", "Server Name");
+			CSServername = doc.GetValue("ChangeSynergy", "Server Name");
 			myLog.debug(CSServername);
 
-			CSuser = (string)doc.GetValue("ChangeSynergy", "userID");
+			CSuser = doc.GetValue("ChangeSynergy", "userID");
 			myLog.debug(CSuser);
 
-			CSpassword = pwUtil.recoverPassword((string)doc.GetValue("ChangeSynergy", "password"));
+			CSpassword = pwUtil.recoverPassword(doc.GetValue("ChangeSynergy", "password"));
 
-			CSTimezoneId = (string)doc.GetValue("ChangeSynergy", "TimezoneId");
+			CSTimezoneId = doc.GetValue("ChangeSynergy", "TimezoneId");
 			myLog.debug(CSTimezoneId);
 
-			CSTimezone = (string)doc.GetValue("ChangeSynergy", "Timezone");
+			CSTimezone = doc.GetValue("ChangeSynergy", "Timezone");
 			myLog.debug(CSTimezone);
 
-			CSdbname = (string)doc.GetValue("ChangeSynergy", "Database Name");
+			CSdbname = doc.GetValue("ChangeSynergy", "Database Name");
 			myLog.debug(CSdbname);
 
-			CSSubmitform = (string)doc.GetValue("ChangeSynergy", "Synergy Form");
+			CSSubmitform = doc.GetValue("ChangeSynergy", "Synergy Form");
 			myLog.debug("cs submit form: " + CSSubmitform);
 
 			// Reading Attribute Mapping
@@ -404,12 +404,12 @@ namespace Caltavio.BusinessLogic
 			string [] keylist = doc.GetEntryNames("Attributes");
 			for (int i = 0; i < keylist.Length; i++)
 			{
-				string attvalue = (string)doc.GetValue("Attributes",keylist[i]);
+				string attvalue = doc.GetValue("Attributes",keylist[i]);
 				myLog.debug("   attvalue="+attvalue);
 				// Entries with an empty or missing value are skipped.
 				if (attvalue != null && attvalue.Length > 0)
 				{
-					string syncvalue = (string)doc.GetValueSyncType("Attributes",keylist[i]);
+					string syncvalue = doc.GetValueSyncType("Attributes",keylist[i]);
 					myLog.debug("   syncvalue="+syncvalue);
 					// A mapping is stored only when both the attribute value and its sync type are
 					// non-empty, so attributemap and syncMethodMap always have the same keys.
@@ -428,7 +428,7 @@ namespace Caltavio.BusinessLogic
 			string [] cs2tdkeylist = doc.GetEntryNames("Lifecycle CCM2TD");
 			for (int i = 0; i < cs2tdkeylist.Length; i++)
 			{
-				string val = (string)doc.GetValue("Lifecycle CCM2TD",cs2tdkeylist[i]);
+				string val = doc.GetValue("Lifecycle CCM2TD",cs2tdkeylist[i]);
 				csstatusmap[cs2tdkeylist[i]] = val;
 			}
 
@@ -436,13 +436,13 @@ namespace Caltavio.BusinessLogic
 			string [] td2Cskeylist = doc.GetEntryNames("Lifecycle TD2CCM");
 			for (int i = 0; i < td2Cskeylist.Length; i++)
 			{
-				string val = (string)doc.GetValue("Lifecycle TD2CCM",td2Cskeylist[i]);
+				string val = doc.GetValue("Lifecycle TD2CCM",td2Cskeylist[i]);
 				tdstatusmap[td2Cskeylist[i]] = val;
 			}
 
 			// read synctime;
-			synctime = (string)doc.GetValue("Options", "Sync Time");
-			synctimeunit = (string)doc.GetValue("Options", "Sync Time Unit");
+			synctime = doc.GetValue("Options", "Sync Time");
+			synctimeunit = doc.GetValue("Options", "Sync Time Unit");
 			myLog.debug("sync time: " + synctime + " " + synctimeunit);
 
 			// Read TD status Not Sync
@@ -450,7 +450,7 @@ namespace Caltavio.BusinessLogic
 			for (int i = 0; i < nosyncstates.Length; i++)
 			{
 				// The entry names themselves are the state names; their values are not read.
-				notSyncTdStates.Add((string) nosyncstates[i]);
+				notSyncTdStates.Add(nosyncstates[i]);
 				myLog.debug("Add TD state " + nosyncstates[i] + " to No Sync ArrayList");
 			}
 
@@ -458,7 +458,7 @@ namespace Caltavio.BusinessLogic
 			string [] alltdstates = doc.GetEntryNames("TestDirector Status ListBox");
 			for (int i = 0; i < alltdstates.Length; i++)
 			{
-				tdStates.Add((string) alltdstates[i]);
+				tdStates.Add(alltdstates[i]);
 				myLog.debug("Add TD state " + alltdstates[i] + " to tdSates ArrayList");
 			}
 
