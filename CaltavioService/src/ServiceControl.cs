@@ -266,8 +266,8 @@ namespace Caltavio.Service
                                 IDictionaryEnumerator iDicEnumWR = workerReferences.GetEnumerator();
                                 while (iDicEnumWR.MoveNext())
                                 {
-                                    WorkerInstance wrkrInstance__ = (WorkerInstance)iDicEnumWR.Value;
-                                    this.CLogger.debug("workerReferences[" + iDicEnumWR.Key + "].WorkerInfo.ProcessName = " + wrkrInstance__.WorkerInfo.ProcessName + " is at " + wrkrInstance__.WorkerInfo.linkFilePath); 
+                                    WorkerInstance listedWorker = (WorkerInstance)iDicEnumWR.Value;
+                                    this.CLogger.debug("workerReferences[" + iDicEnumWR.Key + "].WorkerInfo.ProcessName = " + listedWorker.WorkerInfo.ProcessName + " is at " + listedWorker.WorkerInfo.linkFilePath); 
                                 }
                             }
                             catch (ThreadInterruptedException)

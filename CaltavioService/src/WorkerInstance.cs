@@ -60,7 +60,6 @@ namespace Caltavio.Service
         public WorkerInstance(WorkerFormatter workerFormatter)
         {
             // Instanciate a ptr to the common logger class
-            TdCsSetting tdcssetting = new TdCsSetting();
             CLogger = CommonLogger.Instance("SyncService");
 
             // store the structure locally

@@ -60,7 +60,6 @@ namespace Caltavio.Service
         /// </summary>
         public WorkerThread( WorkerInstance workerInstance, WorkerThreadFormatter workerThreadFormatter )
         {
-            TdCsSetting profileTdCsSetting = new TdCsSetting(); // singleton
             this.CLogger = CommonLogger.Instance("SyncService");
 
 			this.workerInstance = workerInstance;
@@ -99,7 +98,7 @@ namespace Caltavio.Service
 			{
 				StopService();
 
-                (this.workerInstance.WorkerInfo).isAlive = false;
+                this.workerInstance.WorkerInfo.isAlive = false;
 
 				isDisposed = true;
 			}
@@ -222,7 +221,7 @@ namespace Caltavio.Service
 
                         // Only link files at version "tdcs3.7" are synced; any other version ends
                         // the loop for good.
-                        if (this.workerInstance.WorkerInfo.currentVersion.CompareTo("tdcs3.7") != 0)
+                        if (this.workerInstance.WorkerInfo.currentVersion.CompareTo(LinkDefinition.Version_current) != 0)
                         {
                             TLogger.info("Link File version is not tdcs3.7. Update  you  link configuration by loading the link files in LifeCycle Manager and save the link file. ....This worker thread going to termiate.");
                             // break skips the freeSyncMutex below, so the mutex is released here.
@@ -322,7 +321,7 @@ namespace Caltavio.Service
             }// while (workerRunning)
 
            
-            ((WorkerInstance)this.workerInstance).WorkerInfo.isAlive = false;
+            this.workerInstance.WorkerInfo.isAlive = false;
             TLogger.info("thread terminated. Performing cleanup...");
         }
 
@@ -342,8 +341,8 @@ namespace Caltavio.Service
                 {
                     
                     Thread.Sleep(Int32.MaxValue);
-                    double timeRounob = timeInMilliseconds - Int32.MaxValue;
-                    SleepTimeIntervalChecking(timeRounob, TLogger);
+                    double remainingMilliseconds = timeInMilliseconds - Int32.MaxValue;
+                    SleepTimeIntervalChecking(remainingMilliseconds, TLogger);
                 }
                 else
                 {
@@ -604,17 +603,17 @@ namespace Caltavio.Service
 
         protected void LogError(string logMessage)
         {
-            ((WorkerInstance)this.workerInstance).LogError(this.threadName + " : " + logMessage);
+            this.workerInstance.LogError(this.threadName + " : " + logMessage);
         }
 
         protected void LogWarning(string logMessage)
         {
-            ((WorkerInstance)this.workerInstance).LogWarning(this.threadName + " : " + logMessage);
+            this.workerInstance.LogWarning(this.threadName + " : " + logMessage);
         }
 
         protected void LogInformation(string logMessage)
         {
-            ((WorkerInstance)this.workerInstance).LogInformation(this.threadName + " : " + logMessage);
+            this.workerInstance.LogInformation(this.threadName + " : " + logMessage);
         }
     }
 
@@ -625,13 +624,8 @@ namespace Caltavio.Service
 		{
 		}
 
-		/// <summary>
-		/// threadMessage is built but not used.
-		/// </summary>
 		public override void Dispose( bool disposing )
 		{
-			string threadMessage = "Terminating " + this.threadName;
-			
 			base.Dispose( disposing );
 		
         }
