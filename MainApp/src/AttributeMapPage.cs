@@ -140,7 +140,7 @@ namespace MainApp
 			if (!base.OnSetActive())
 				return false;
 			Wizard.SetWizardButtons(WizardButton.Back | WizardButton.Next);
-			wizardData data = ((MyWizardForm)Wizard).wData;
+			wizardData data = Wizard.wData;
 			// The list control is handed to the shared wizard data only on the first visit.
 			if (!beenHereBefore)
 			{
@@ -149,10 +149,10 @@ namespace MainApp
 			if(data.need_reload_AttributeMapPage)
 			{
 				logger.debug("Reload attribute map page");
-				((MyWizardForm)Wizard).Cursor = System.Windows.Forms.Cursors.WaitCursor;
+				Wizard.Cursor = System.Windows.Forms.Cursors.WaitCursor;
 				this.updateAttributeMappingControl(this.glacialList1, data);
 				data.need_reload_AttributeMapPage = false;
-				((MyWizardForm)Wizard).Cursor = System.Windows.Forms.Cursors.Default;
+				Wizard.Cursor = System.Windows.Forms.Cursors.Default;
 			}
 			return true;
 		}
@@ -164,8 +164,8 @@ namespace MainApp
 		private void button1_Click(object sender, System.EventArgs e)
 		{
 			glacialList1.SetAllSelect(false);
-			((MyWizardForm)Wizard).Cursor = System.Windows.Forms.Cursors.WaitCursor;
-			wizardData data = ((MyWizardForm)Wizard).wData;
+			Wizard.Cursor = System.Windows.Forms.Cursors.WaitCursor;
+			wizardData data = Wizard.wData;
 
 			//refresh data first in case something was updated required repeat data
 			LinkData ld = new LinkData(logger);
@@ -185,7 +185,7 @@ namespace MainApp
 				// they are shown.
 				data.need_reload_SyncStatePage = true;
 			}
-			((MyWizardForm)Wizard).Cursor = System.Windows.Forms.Cursors.Default;
+			Wizard.Cursor = System.Windows.Forms.Cursors.Default;
 		}
 
 		private void checkAttributeMapping(object sender, System.EventArgs e)
@@ -311,7 +311,7 @@ namespace MainApp
 
 		private void glacialList1_BeforeCellEdit(object source, GLVBeforeEditEventArgs args)
 		{
-			wizardData data = ((MyWizardForm)Wizard).wData;
+			wizardData data = Wizard.wData;
 			if (args.Column == 1)
 			{
 				ComboBox comboBox = (ComboBox)args.Control;

@@ -271,7 +271,7 @@ namespace MainApp
             // change the collection during the foreach.
             foreach (GLVItem itemGroup in glacialList1.Items)
             {
-                string attr = (string)itemGroup.SubItems[0].Text;
+                string attr = itemGroup.SubItems[0].Text;
 
                 if (data.tdAttrs.Contains(attr))  
                 { 
@@ -430,7 +430,7 @@ namespace MainApp
                 // state in column 1.
                 foreach (GLVItem itemGroup in glacialList1.Items)
                 {
-                    string csItem = (string)itemGroup.SubItems[0].Text;
+                    string csItem = itemGroup.SubItems[0].Text;
 
                     if (data.csStatus.Contains(csItem))  
                     { 
@@ -548,7 +548,7 @@ namespace MainApp
                 // the change-request state in column 1.
                 foreach (GLVItem itemGroup in glacialList2.Items)
                 {
-                    string tdItem = (string)itemGroup.SubItems[0].Text;
+                    string tdItem = itemGroup.SubItems[0].Text;
                     if (data.tdStatus.Contains(tdItem))  
                     { 
                         logger.debug("Updateing the cr status list.");
@@ -743,7 +743,7 @@ namespace MainApp
                 ArrayList removeList = new ArrayList();
                 foreach (GLVItem itemGroup in glacialList1.Items)
                 {
-                    string csItem = (string)itemGroup.SubItems[0].Text;
+                    string csItem = itemGroup.SubItems[0].Text;
 
                     if (data.csStatus.Contains(csItem))  
                     { 
@@ -851,7 +851,7 @@ namespace MainApp
                 ArrayList removeList = new ArrayList();
                 foreach (GLVItem itemGroup in glacialList2.Items)
                 {
-                    string tdItem = (string)itemGroup.SubItems[0].Text;
+                    string tdItem = itemGroup.SubItems[0].Text;
                     if (data.tdStatus.Contains(tdItem))  
                     { 
                         logger.debug("Updateing the cr status list.");

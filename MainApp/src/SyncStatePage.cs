@@ -130,7 +130,7 @@ namespace MainApp
 
             Wizard.SetWizardButtons(WizardButton.Back | WizardButton.Next);
 
-            wizardData wData = (((MyWizardForm)(this.Wizard)).wData as wizardData);
+            wizardData wData = this.Wizard.wData;
             // The list control is handed to the shared wizard data only on the first visit.
             if (!beenHereBefore)
             {
@@ -141,7 +141,7 @@ namespace MainApp
             // Next.
             if (wData.need_reload_SyncStatePage)
             {
-                ((MyWizardForm)this.Wizard).Cursor = System.Windows.Forms.Cursors.WaitCursor;
+                this.Wizard.Cursor = System.Windows.Forms.Cursors.WaitCursor;
                 glacialList1.Items.Clear();
                 foreach (string s in wData.tdStatus)
                 {
@@ -169,7 +169,7 @@ namespace MainApp
                 // Cleared after a rebuild so later visits keep the current checkbox states.
                 wData.need_reload_SyncStatePage = false;
 
-                ((MyWizardForm)this.Wizard).Cursor = System.Windows.Forms.Cursors.Default;
+                this.Wizard.Cursor = System.Windows.Forms.Cursors.Default;
             }
 
             return true;
