@@ -11,7 +11,7 @@ namespace TDAPIOLELib
     [ComImport]
     [Guid("FFE9510B-3E30-4F08-B6F7-73F428A24D18")]
     [ClassInterface(ClassInterfaceType.None)]
-    [TypeLibType(16)]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
     public class FactoryServiceClass : FactoryService, IFactoryService, ICITFactoryService, ISOAFactoryService
     {
         /// <summary>

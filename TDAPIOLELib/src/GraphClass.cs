@@ -17,12 +17,11 @@ namespace TDAPIOLELib
         [return: MarshalAs(UnmanagedType.BStr)]
         public virtual extern string get_RowName([In] int Row);
         /// <summary>
-        /// TypeLibFunc 64 marks this member hidden in the type library, so browsers do not list it,
-        /// but it can still be called.
+        /// Hidden in the type library, so browsers do not list it, but it can still be called.
         /// </summary>
         [DispId(3)]
         [MethodImpl(MethodImplOptions.InternalCall)]
-        [TypeLibFunc(64)]
+        [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         public virtual extern short get_ColType([In] int Col);
         [DispId(4)]
         [MethodImpl(MethodImplOptions.InternalCall)]

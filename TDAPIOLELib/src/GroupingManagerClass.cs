@@ -4,14 +4,10 @@ using System.Runtime.CompilerServices;
 
 namespace TDAPIOLELib
 {
-    /// <summary>
-    /// TypeLibType 2 is taken unchanged from the type library flags; members are still dispatched
-    /// by DispId.
-    /// </summary>
     [ComImport]
     [Guid("F801F7A2-04DF-4DD3-8A5E-C0CC66E0595E")]
     [ClassInterface(ClassInterfaceType.None)]
-    [TypeLibType(2)]
+    [TypeLibType(TypeLibTypeFlags.FCanCreate)]
     public class GroupingManagerClass : GroupingManager, IGroupingManager
     {
         /// <summary>
